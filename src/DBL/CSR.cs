@@ -42,7 +42,7 @@ namespace ZATCA.DBL
 
 
             Chilkat.StringBuilder sbCsr = new Chilkat.StringBuilder();
-            bool success = sbCsr.LoadFile($"{cCookies.AppPath}\\CSR.csr", "utf-8");
+            bool success = sbCsr.LoadFile($"{cCookies.AppPath}/CSR.csr", "utf-8");
             if (!success) { return null; }
 
             Chilkat.Csr csr_chilkat = new Csr();

@@ -93,10 +93,10 @@ namespace ZATCA.DBL
         {
             Chilkat.Cert cert = new Chilkat.Cert();
 
-            cert.LoadFromFile($"{cCookies.AppPath}\\DATA\\cer.pem");
+            cert.LoadFromFile($"{cCookies.AppPath}/DATA/cer.pem");
 
             Chilkat.PrivateKey pvk = new Chilkat.PrivateKey();
-            pvk.LoadPem($"{cCookies.AppPath}\\DATA\\key.pem");
+            pvk.LoadPem($"{cCookies.AppPath}/DATA/key.pem");
 
             cert.SetPrivateKey(pvk);
 
@@ -106,7 +106,7 @@ namespace ZATCA.DBL
 
         public static string getBase64()
         {
-            System.Security.Cryptography.X509Certificates.X509Certificate2 cert = new System.Security.Cryptography.X509Certificates.X509Certificate2($"{cCookies.AppPath}\\DATA\\cer.pem", "XXXXXXXXXXXXXX", System.Security.Cryptography.X509Certificates.X509KeyStorageFlags.Exportable);
+            System.Security.Cryptography.X509Certificates.X509Certificate2 cert = new System.Security.Cryptography.X509Certificates.X509Certificate2($"{cCookies.AppPath}/DATA/cer.pem", "XXXXXXXXXXXXXX", System.Security.Cryptography.X509Certificates.X509KeyStorageFlags.Exportable);
             
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
             builder.AppendLine("-----BEGIN CERTIFICATE-----");
@@ -119,11 +119,11 @@ namespace ZATCA.DBL
        public static Chilkat.Cert LoadFromOnBoardingFolder()
         {
             Chilkat.Cert cert = new Chilkat.Cert();
-            string WF = "\\ONBOARDING\\";
+            string WF = "/ONBOARDING/";
             cert.LoadFromFile($"{cCookies.AppPath}"+ WF + "cert.pem");
 
             Chilkat.PrivateKey pvk = new Chilkat.PrivateKey();
-            pvk.LoadPem($"{cCookies.AppPath}\\ONBOARDING\\key.pem");
+            pvk.LoadPem($"{cCookies.AppPath}/ONBOARDING/key.pem");
 
             cert.SetPrivateKey(pvk);
 
@@ -133,8 +133,8 @@ namespace ZATCA.DBL
 
         public static void LoadFromOnBoardingFolder(out string strCer,out string strPK)
         {          
-             strCer = System.IO.File.ReadAllText($"{cCookies.AppPath}\\ONBOARDING\\cert.pem");
-             strPK = System.IO.File.ReadAllText($"{cCookies.AppPath}\\ONBOARDING\\key.pem");
+             strCer = System.IO.File.ReadAllText($"{cCookies.AppPath}/ONBOARDING/cert.pem");
+             strPK = System.IO.File.ReadAllText($"{cCookies.AppPath}/ONBOARDING/key.pem");
            
         }
 

@@ -25,13 +25,13 @@ namespace ZATCA.DBL
 
         public string XMLPATH { get; set; }
        
-        public validationModel CreateXML(int ISSYEAR, int MOVMNT, int BOOKNO, int INVNO, char INVTYPE, string PIH, int  ICV,bool Check, bool  OnBoarding,CSR CerData)
+        public validationModel CreateXML(int ISSYEAR, int MOVMNT, int BOOKNO, int INVNO, char INVTYPE, string PIH, int  ICV,bool Check, bool  OnBoarding,Entity.CSR CerData)
         {
             string ReportPath = "";
             if (!OnBoarding)
-                ReportPath = cCookies.AppPath + "\\EINV\\" + string.Format("{0}{1}{2}.xml", ISSYEAR, MOVMNT, INVNO);
+                ReportPath = cCookies.AppPath + "/EINV/" + string.Format("{0}{1}{2}.xml", ISSYEAR, MOVMNT, INVNO);
             else
-                ReportPath = cCookies.AppPath + "\\ONBOARDING\\" + string.Format("{0}{1}{2}.xml", ISSYEAR, MOVMNT, INVNO);
+                ReportPath = cCookies.AppPath + "/ONBOARDING/" + string.Format("{0}{1}{2}.xml", ISSYEAR, MOVMNT, INVNO);
             var invoice = Create(hd, dt, PIH, ICV, INVTYPE, TotalCalMethod);
             invoice.Save(ReportPath);
             XDgSn xDgSn = new XDgSn();
@@ -62,9 +62,9 @@ namespace ZATCA.DBL
         }
 
 
-        public Invoice CreateEInvoice(int ISSYEAR, int MOVMNT, int BOOKNO, int INVNO, string PIH, int ICV, char INVTYPE, CSR CerData)
+        public Invoice CreateEInvoice(int ISSYEAR, int MOVMNT, int BOOKNO, int INVNO, string PIH, int ICV, char INVTYPE, Entity.CSR CerData)
         {
-            string ReportPath = cCookies.AppPath + "\\EINV\\" + string.Format("{0}{1}{2}.xml", ISSYEAR, MOVMNT, INVNO);
+            string ReportPath = cCookies.AppPath + "/EINV/" + string.Format("{0}{1}{2}.xml", ISSYEAR, MOVMNT, INVNO);
             var invoice = Create(hd, dt, PIH, ICV, INVTYPE, TotalCalMethod);
             invoice.Save(ReportPath);
             Invoice Output = new Invoice();
