@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 using ZatcaGateway;
 using ZATCA.API;
@@ -54,13 +55,13 @@ namespace ZATCA.Tests
         }
 
         [Fact]
-        public void The_gateway_rejects_an_invoice_changed_after_signing_and_missing_credentials()
+        public async Task The_gateway_rejects_an_invoice_changed_after_signing_and_missing_credentials()
         {
             var (hd, dt) = Setup.Invoice();
             Entity.Invoice invoice = Setup.Ubl(hd, dt).CreateEInvoice(2026, 31, 1, 7, Setup.PIH, 5, 'S', csr);
             string xml = Encoding.UTF8.GetString(Convert.FromBase64String(invoice.invoice));
             invoice.invoice = Convert.ToBase64String(Encoding.UTF8.GetBytes(xml.Replace(">135.00<", ">13.50<")));
-            WebAPI.ReportAsync(invoice).Wait();
+            await WebAPI.ReportAsync(invoice);
             Assert.Equal("NOT_REPORTED", WebAPI.Msg.validationResults.reportingStatus);
             Assert.Contains(WebAPI.Msg.validationResults.errorMessages, m => m.code == "INVALID_INVOICE_HASH");
 
