@@ -91,7 +91,7 @@ Print("compliance check", invoice.CreateXML(2026, 31, 1, number, 'S', pih, numbe
 
 invoice = NextInvoice();
 ZATCA.Entity.Invoice einvoice = invoice.CreateEInvoice(2026, 31, 1, number, pih, number, 'S', csr);
-Console.WriteLine($"e-invoice {app}/EINV/202631{number}.xml\n  uuid {einvoice.uuid}\n  hash {einvoice.invoiceHash}\n  QR {einvoice.QR}");
+Console.WriteLine($"e-invoice {app}/EINV/2026-31-1-{number}.xml\n  uuid {einvoice.uuid}\n  hash {einvoice.invoiceHash}\n  QR {einvoice.QR}");
 pih = einvoice.invoiceHash;
 
 invoice = NextInvoice();

@@ -29,9 +29,9 @@ namespace ZATCA.DBL
         {
             string ReportPath = "";
             if (!OnBoarding)
-                ReportPath = cCookies.AppPath + "/EINV/" + string.Format("{0}{1}{2}.xml", ISSYEAR, MOVMNT, INVNO);
+                ReportPath = cCookies.AppPath + "/EINV/" + string.Format("{0}-{1}-{2}-{3}.xml", ISSYEAR, MOVMNT, BOOKNO, INVNO);
             else
-                ReportPath = cCookies.AppPath + "/ONBOARDING/" + string.Format("{0}{1}{2}.xml", ISSYEAR, MOVMNT, INVNO);
+                ReportPath = cCookies.AppPath + "/ONBOARDING/" + string.Format("{0}-{1}-{2}-{3}.xml", ISSYEAR, MOVMNT, BOOKNO, INVNO);
             var invoice = Create(hd, dt, PIH, ICV, INVTYPE, TotalCalMethod);
             invoice.Save(ReportPath);
             XDgSn xDgSn = new XDgSn();
@@ -64,7 +64,7 @@ namespace ZATCA.DBL
 
         public Invoice CreateEInvoice(int ISSYEAR, int MOVMNT, int BOOKNO, int INVNO, string PIH, int ICV, char INVTYPE, Entity.CSR CerData)
         {
-            string ReportPath = cCookies.AppPath + "/EINV/" + string.Format("{0}{1}{2}.xml", ISSYEAR, MOVMNT, INVNO);
+            string ReportPath = cCookies.AppPath + "/EINV/" + string.Format("{0}-{1}-{2}-{3}.xml", ISSYEAR, MOVMNT, BOOKNO, INVNO);
             var invoice = Create(hd, dt, PIH, ICV, INVTYPE, TotalCalMethod);
             invoice.Save(ReportPath);
             Invoice Output = new Invoice();

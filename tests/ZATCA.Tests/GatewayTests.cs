@@ -48,7 +48,7 @@ namespace ZATCA.Tests
             var (hd, dt) = Setup.Invoice();
             validationModel msg = Setup.Ubl(hd, dt).CreateXML(2026, 31, 1, 7, invType, Setup.PIH, 5, true, onBoarding, onBoarding ? null : csr);
 
-            Assert.True(System.IO.File.Exists($"{cCookies.AppPath}/{folder}/2026317.xml"));
+            Assert.True(System.IO.File.Exists($"{cCookies.AppPath}/{folder}/2026-31-1-7.xml"));
             Assert.Same(WebAPI.Msg, msg);
             Assert.Empty(msg.validationResults.errorMessages);
             Assert.Equal(status, invType == 'S' ? msg.validationResults.reportingStatus : msg.validationResults.clearanceStatus);

@@ -50,7 +50,7 @@ namespace ZATCA.Tests
             var (hd, dt) = Setup.Invoice();
             Entity.Invoice result = Setup.Ubl(hd, dt).CreateEInvoice(2026, 31, 1, 7, Setup.PIH, 5, 'S', csr);
 
-            string path = cCookies.AppPath + "/EINV/2026317.xml";
+            string path = cCookies.AppPath + "/EINV/2026-31-1-7.xml";
             Assert.Equal(Convert.ToBase64String(File.ReadAllBytes(path)), result.invoice);
             var doc = new XmlDocument { PreserveWhitespace = true };
             doc.Load(path);
@@ -68,6 +68,13 @@ namespace ZATCA.Tests
                 Enumerable.Range(1, 7).Select(tag => Encoding.UTF8.GetString(Gateway.QrTag(qr, tag))));
             Assert.Equal(certificate.PublicKey.ExportSubjectPublicKeyInfo(), Gateway.QrTag(qr, 8));
             Assert.True(Gateway.QrTag(qr, 9).Length > 64 && certificate.RawData.AsSpan().EndsWith(Gateway.QrTag(qr, 9)));
+
+            foreach (var (movement, book, number) in new[] { (3, 1, 17), (31, 2, 7) })
+            {
+                (hd, dt) = Setup.Invoice();
+                Setup.Ubl(hd, dt).CreateEInvoice(2026, movement, book, number, Setup.PIH, 5, 'S', csr);
+            }
+            Assert.Equal(result.invoice, Convert.ToBase64String(File.ReadAllBytes(path)));
         }
     }
 }
