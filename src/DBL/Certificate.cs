@@ -31,11 +31,9 @@ namespace ZATCA.DBL
 
             Chilkat.PrivateKey pvk = new Chilkat.PrivateKey();
 
-            Chilkat.BinData bdPvkPw = new Chilkat.BinData();
-            bdPvkPw.LoadBinary(Encoding.UTF8.GetBytes(csr.pk));
-            string xxx1 = (System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(csr.pk))); 
+            string jwk = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(csr.pk));
             
-            opr = pvk.LoadJwk(xxx1);
+            opr = pvk.LoadJwk(jwk);
 
            
 
@@ -76,12 +74,9 @@ namespace ZATCA.DBL
 
             opr = cert.SetPrivateKey(pvk);
 
-            string X = cert.ExportCertPem();
-
             string filename=@"C:\Users\devuser\Desktop\MyCert\Test\";
             //==================
             opr = cert.ExportCertPemFile(filename + @"\Cer.pem");
-            string Y= cert.GetPrivateKeyPem();
 
             cCookies.XCert = cert;
 
@@ -119,8 +114,7 @@ namespace ZATCA.DBL
        public static Chilkat.Cert LoadFromOnBoardingFolder()
         {
             Chilkat.Cert cert = new Chilkat.Cert();
-            string WF = "/ONBOARDING/";
-            cert.LoadFromFile($"{cCookies.AppPath}"+ WF + "cert.pem");
+            cert.LoadFromFile($"{cCookies.AppPath}/ONBOARDING/cert.pem");
 
             Chilkat.PrivateKey pvk = new Chilkat.PrivateKey();
             pvk.LoadPem($"{cCookies.AppPath}/ONBOARDING/key.pem");
