@@ -40,7 +40,7 @@ namespace ZATCA.DBL
             xDgSn.SignXML(ReportPath, CerData);
             if (INVTYPE == 'S')
             {
-                var Result = QR.Create(CompInfo, hd, ReportPath);
+                QR.Create(CompInfo, hd, ReportPath);
             }
             Invoice invoice1 = new Invoice();
             XInvoiceTool T = new XInvoiceTool(ReportPath);
@@ -386,8 +386,7 @@ namespace ZATCA.DBL
         public List<InvoiceLineType> getInvDt(List<TrDT> dt)
         {
             var ret = new List<InvoiceLineType>();
-            var loop_dt = dt;
-            foreach (var item in loop_dt)
+            foreach (var item in dt)
             {
                 item.PRIC = Math.Round(item.PRIC, cCookies.l_rounding);
                 decimal LinExt;
