@@ -7,8 +7,6 @@ namespace ZATCA.DBL
     {
         public static UblSharp.UnqualifiedDataTypes.CodeType getCODE(int MOVMNT,char INVTYPE)
         {
-            UblSharp.UnqualifiedDataTypes.CodeType code = null;
-            string counter = "";
             string strFlag = "";
 
             switch (INVTYPE)
@@ -21,14 +19,11 @@ namespace ZATCA.DBL
                     break;
             }
 
-            counter = getInvoiceTypeValue(MOVMNT);
-            code = new UblSharp.UnqualifiedDataTypes.CodeType()
+            return new UblSharp.UnqualifiedDataTypes.CodeType()
             {
                 name= strFlag,
-                Value= counter
+                Value= getInvoiceTypeValue(MOVMNT)
             };
-
-            return code;
         }
 
         public static String getPayment(ZATCA.Entity.Shared.TrHD hd)
