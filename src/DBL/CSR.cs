@@ -71,7 +71,7 @@ namespace ZATCA.DBL
             xml.UpdateAttrAt("sequence|sequence[1]|asnOctets|sequence|contextSpecific", true, "constructed", "1");
 
             xml.UpdateChildContent("sequence|sequence[1]|asnOctets|sequence|contextSpecific|sequence|set|sequence|oid", "2.5.4.4");
-            xml.UpdateChildContent("sequence|sequence[1]|asnOctets|sequence|contextSpecific|sequence|set|sequence|utf8", $"{"1-melteRo|2-V01|3-"+PCID}");
+            xml.UpdateChildContent("sequence|sequence[1]|asnOctets|sequence|contextSpecific|sequence|set|sequence|utf8", "1-melteRo|2-V01|3-" + PCID);
             xml.UpdateChildContent("sequence|sequence[1]|asnOctets|sequence|contextSpecific|sequence|set[1]|sequence|oid", "0.9.2342.19200300.100.1.1");
             xml.UpdateChildContent("sequence|sequence[1]|asnOctets|sequence|contextSpecific|sequence|set[1]|sequence|utf8", VATNO);
 
@@ -109,7 +109,7 @@ namespace ZATCA.DBL
             csrv.SetExtensionRequest(xml);
             string eccPrivKeyJwk = PrivKey.GetJwk();
 
-            // To continue with the key, simply reload it into the PrivateKey object chilkat_9_5_0 when needed.
+            // To continue with the key, simply reload it into the PrivateKey object when needed.
             Chilkat.PrivateKey privKeyFromJwk = new Chilkat.PrivateKey();
             privKeyFromJwk.LoadJwk(eccPrivKeyJwk);
 
